@@ -133,7 +133,7 @@ namespace CatapultExportProjectEditorKit
 		{
 			base.BuildStandardToolStripItems(strip);
 			Command.AddSeparatorTo(strip);
-			new TELTATRO.CatapultMdiEditorApi.RunExportProjectFileCommand().AddTo(this, strip);
+			new RunExportProjectFileCommand().AddTo(this, strip);
 		}
 
 		/// <summary>
