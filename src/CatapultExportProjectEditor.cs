@@ -164,7 +164,7 @@ namespace CatapultExportProjectEditorKit
 		/// Get the property value. 
 		/// Call the base method if the property is not dealt with here.
 		/// </summary>
-		/// <param name="path">The property path. See .</param>
+		/// <param name="path">The property path.</param>
 		/// <param name="defValue">A default value that is returned if the property is not found.</param>
 		public override object TryGetProperty(PropertyPath path, object defValue)
 		{
@@ -324,7 +324,7 @@ namespace CatapultExportProjectEditorKit
 		/// <summary>
 		/// Set the property value. 
 		/// </summary>
-		/// <param name="path">The property path. See .</param>
+		/// <param name="path">The property path.</param>
 		/// <param name="value">The value to set.</param>
 		public override void SetProperty(PropertyPath path, object value)
 		{
