@@ -698,7 +698,7 @@ namespace CatapultExportProjectEditorKit
 		}
 
 		/// <summary>
-		/// Rename Links e.g. in apply operation after a ObjectSystemEventArgs.Action == Rename event,
+		/// Rename Links e.g. in apply operation after a FileSetEventArgs.Action == Rename event,
 		/// or in OnFileRenamedOutside.
 		/// </summary>
 		/// <param name="from"></param>
